@@ -44,6 +44,8 @@ public class ColliderTrigger : MonoBehaviour
         {
                 // If no DialogueScript was found in Start, this line throws on every player entry.
                 scDial.canStart = true;
+                isTriggered = true;
+                ShowHint(true);
         }
     }
 
@@ -52,6 +54,8 @@ public class ColliderTrigger : MonoBehaviour
         if (collision.gameObject.CompareTag("Player"))
         {
             scDial.canStart = false;
+            isTriggered = false;
+            ShowHint(false);
         }
     }
     private void ShowHint(bool show)

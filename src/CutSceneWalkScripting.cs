@@ -21,7 +21,7 @@ public class CutSceneWalkScripting : MonoBehaviour
 
     [SerializeField] private DialogueScript dlScript;
     private Animator animator;
-    [SerializeField] private AI_Enemy ai_Enemy;
+    [SerializeField] private RangedEnemyAI ai_Enemy;
     private Transform thisTransform;
     private SpriteRenderer spriteRenderer;
     private int currentCommandIndex = 0;

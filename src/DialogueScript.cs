@@ -40,7 +40,6 @@ public class DialogueScript : MonoBehaviour
     public void TriggerMassage()
     {
         isTriggered = true;
-        // Player control stays off until endMessage or the "noLast" command turns it back on.
         controller.enabled = false;
         currentTspeed = typingSpeed;
         if (currentMassage >= contentMassage.Count)
@@ -133,6 +132,7 @@ public class DialogueScript : MonoBehaviour
                 typingDone = false;
                 currentMassage++;
                 canStart = false;
+                controller.enabled = true;
                 break;
 
             case "start":
