@@ -48,7 +48,7 @@ namespace UnityEngine
         // Draws every behaviour's gizmos, as the scene view does with everything selected.
         public static void DrawGizmos()
         {
-            foreach (MonoBehaviour behaviour in Behaviours())
+            foreach (MonoBehaviour behaviour in Active<MonoBehaviour>())
             {
                 Send(behaviour, "OnDrawGizmos");
                 Send(behaviour, "OnDrawGizmosSelected");
@@ -63,16 +63,16 @@ namespace UnityEngine
             Input.down = Input.pressed;
             Input.pressed = new HashSet<KeyCode>();
 
-            foreach (MonoBehaviour behaviour in Behaviours())
+            foreach (MonoBehaviour behaviour in Active<MonoBehaviour>())
             {
                 if (behaviour.enabled && started.Add(behaviour)) Send(behaviour, "Start");
             }
-            foreach (Rigidbody2D body in objects.Where(o => o.activeSelf).SelectMany(o => o.components.OfType<Rigidbody2D>()))
+            foreach (Rigidbody2D body in Active<Rigidbody2D>())
             {
                 body.transform.position += (Vector3)(body.linearVelocity * deltaTime);
             }
             CheckTriggers();
-            foreach (MonoBehaviour behaviour in Behaviours())
+            foreach (MonoBehaviour behaviour in Active<MonoBehaviour>())
             {
                 if (behaviour.enabled && started.Contains(behaviour)) Send(behaviour, "Update");
             }
@@ -81,7 +81,7 @@ namespace UnityEngine
                 if (!coroutine.done && coroutine.frame < frame && time + 1e-5 >= coroutine.resumeAt) Advance(coroutine);
             }
             coroutines.RemoveAll(c => c.done);
-            foreach (MonoBehaviour behaviour in Behaviours())
+            foreach (MonoBehaviour behaviour in Active<MonoBehaviour>())
             {
                 if (behaviour.enabled && started.Contains(behaviour)) Send(behaviour, "LateUpdate");
             }
@@ -107,10 +107,11 @@ namespace UnityEngine
         }
 
         internal static List<Collider2D> Colliders() =>
-            objects.Where(o => o.activeSelf).SelectMany(o => o.components.OfType<Collider2D>()).Where(c => c.enabled).ToList();
+            Active<Collider2D>().Where(c => c.enabled).ToList();
 
-        private static List<MonoBehaviour> Behaviours() =>
-            objects.Where(o => o.activeSelf).SelectMany(o => o.components.OfType<MonoBehaviour>()).ToList();
+        // The components of type T on the active objects, as they stand when called.
+        private static List<T> Active<T>() =>
+            objects.Where(o => o.activeSelf).SelectMany(o => o.components.OfType<T>()).ToList();
 
         // Two colliders, at least one a trigger, get OnTriggerEnter2D when they begin to overlap and
         // OnTriggerExit2D when they stop.
