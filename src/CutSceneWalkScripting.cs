@@ -5,7 +5,7 @@ using System.Text.RegularExpressions;
 
 /// <summary>
 /// Runs a list of text commands one after another, starting in Start; each command ends by calling
-/// CompleteCurrentCommand, either from the timer, the move coroutine, or at once for unknown ones.
+/// CompleteCurrentCommand, either from the timer, the move coroutine, or at once for the others.
 /// </summary>
 public class CutSceneWalkScripting : MonoBehaviour
 {
@@ -55,8 +55,6 @@ public class CutSceneWalkScripting : MonoBehaviour
     {
         if (!isExecuting) return;
 
-        // A timer of zero or less never completes, so a "wait(0)" or "timer" with no number leaves
-        // the sequence stuck.
         if (timer > 0)
         {
             timer -= Time.deltaTime;
@@ -70,8 +68,6 @@ public class CutSceneWalkScripting : MonoBehaviour
     private void ExecuteCommand(string command)
     {
         string commandType = ParseCommandType(command);
-        // The value is an int, so fractional durations such as "wait(1.5)" become 15 by the
-        // digit-stripping fallback.
         float commandValue = ParseCommandValue(command);
 
         switch (commandType.ToLower())
@@ -79,6 +75,7 @@ public class CutSceneWalkScripting : MonoBehaviour
             case "timer":
                 timer = commandValue;
                 Debug.Log($"Таймер на {commandValue} секунд");
+                if (timer <= 0) CompleteCurrentCommand();
                 break;
 
             case "up":
@@ -104,18 +101,19 @@ public class CutSceneWalkScripting : MonoBehaviour
             case "wait":
                 timer = commandValue;
                 Debug.Log($"Ожидание {commandValue} секунд");
+                if (timer <= 0) CompleteCurrentCommand();
                 break;
 
-            // "dlact", "die" and the timer-less cases never call CompleteCurrentCommand, so the
-            // sequence stops after them.
             case "dlact":
                 dlScript.canStart = true;
                 dlScript.TriggerMassage();
                 Debug.LogWarning("DlScript");
+                CompleteCurrentCommand();
                 break;
 
             case "die":
                 ai_Enemy.HP = 0;
+                CompleteCurrentCommand();
                 break;
 
             default:
@@ -174,17 +172,17 @@ public class CutSceneWalkScripting : MonoBehaviour
         return Regex.Replace(command, @"\([^)]*\)", "").Trim().ToLower();
     }
 
-    private int ParseCommandValue(string command)
+    private float ParseCommandValue(string command)
     {
         try
         {
-            // Prefers digits inside parentheses; otherwise all digits in the text are joined, so
-            // "up 1 2" gives 12.
-            var match = Regex.Match(command, @"\((\d+)\)");
+            // Prefers the number inside parentheses, whole or with a decimal point; otherwise all
+            // digits in the text are joined, so "up 1 2" gives 12.
+            var match = Regex.Match(command, @"\((\d+(\.\d+)?)\)");
             if (match.Success)
             {
                 // A run of digits too large for int throws and falls to the catch, returning 0.
-                return int.Parse(match.Groups[1].Value);
+                return match.Groups[2].Success ? float.Parse(match.Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture) : int.Parse(match.Groups[1].Value);
             }
             else
             {
@@ -211,11 +209,13 @@ public class CutSceneWalkScripting : MonoBehaviour
 
         commands.Add(command);
 
-        // Appending while a sequence runs only extends it; when idle the whole list restarts from
-        // index 0.
+        // Appending while a sequence runs only extends it; when idle the sequence goes on from the
+        // new command.
         if (!isExecuting)
         {
-            StartCommands();
+            currentCommandIndex = commands.Count - 1;
+            isExecuting = true;
+            ExecuteCommand(commands[currentCommandIndex]);
         }
     }
 

@@ -50,16 +50,16 @@ public class DialogueScript : MonoBehaviour
 
         backGround.SetActive(true);
 
-        // An entry containing "{timer(" is not typed at once: all its digits form the delay in
-        // seconds, then it is typed with the background hidden meanwhile.
+        // An entry containing "{timer(" is not typed at once: the number in its "{timer(N)}" is the
+        // delay in seconds, then it is typed with the background hidden meanwhile.
         if (!typingDone && !contentMassage[currentMassage].Contains("{timer("))
         {
             typingCoroutine = StartCoroutine(TypeText(contentMassage[currentMassage]));
         }else if (contentMassage[currentMassage].Contains("{timer("))
         {
-            // Every digit in the entry is joined, so "{timer(2)} Room 5" waits 25 seconds.
-            int time = System.Convert.ToInt32(Regex.Replace(contentMassage[currentMassage], @"[^\d]", ""));
+            int time = System.Convert.ToInt32(Regex.Match(contentMassage[currentMassage], @"\{timer\((\d+)\)").Groups[1].Value);
             backGround.SetActive(false);
+            if (timerCoroutine != null) StopCoroutine(timerCoroutine);
             timerCoroutine = StartCoroutine(Timer(time));
         }
     }
@@ -108,6 +108,7 @@ public class DialogueScript : MonoBehaviour
             {
                 inTextCommand = false;
                 CommandManager(command);
+                if (command == "end" || command == "fullSkip" || command == "noLast") yield break;
                 command = "";
             }
             else
@@ -116,7 +117,7 @@ public class DialogueScript : MonoBehaviour
             }
         }
         // Reached only when no command stopped the coroutine; "end" and "fullSkip" advance the
-        // index themselves.
+        // index themselves, "noLast" moves it back.
         currentMassage++;
         typingDone = false;
         isEnd = false;
@@ -171,9 +172,9 @@ public class DialogueScript : MonoBehaviour
                 StopCoroutine(typingCoroutine);
                 backGround.SetActive(false);
                 controller.enabled = true;
-                // Steps back two entries so the same entry is shown again next time, since the
-                // natural increment never runs after StopCoroutine.
-                currentMassage-=2;
+                // Steps back two entries, but not before the first, since the natural increment
+                // never runs after StopCoroutine.
+                currentMassage = System.Math.Max(currentMassage - 2, 0);
                 isTriggered = false;
                 break;
         }

@@ -82,7 +82,7 @@ public class DialogueTests : SceneTests
     public void EndHidesThePanelAndMovesOnToTheNextLine()
     {
         Controller player = Player(4, 0);
-        var (dialogue, panel, text) = Npc(4, "Stop{end}, unseen", "Next");
+        var (dialogue, panel, text) = Npc(4, "Stop{end}, unseen", "Next{end}", "Last");
         Run(0.02f);
         Press(KeyCode.E);
         Run(0.5f);
@@ -94,12 +94,16 @@ public class DialogueTests : SceneTests
         dialogue.canStart = true;
         Press(KeyCode.E);
         Assert.Equal("N", text.text);
+        Run(0.5f);
+        dialogue.canStart = true;
+        Press(KeyCode.E);
+        Assert.Equal("L", text.text);
     }
 
     [Theory]
-    [InlineData("Short{fullSkip}.", "Short.")]
-    [InlineData("Later{noLast}.", "Later")]
-    public void FullSkipAndNoLastEndTheLastLineAndGiveControlBack(string line, string shown)
+    [InlineData("Short{fullSkip}.", "Short.", "Short.")]
+    [InlineData("Later{noLast}.", "Later", "L")]
+    public void FullSkipAndNoLastEndTheLastLineAndGiveControlBack(string line, string shown, string shownOnE)
     {
         Controller player = Player(4, 0);
         var (_, panel, text) = Npc(4, line);
@@ -109,20 +113,26 @@ public class DialogueTests : SceneTests
         Assert.Equal(shown, text.text);
         Assert.False(panel.activeSelf);
         Assert.True(player.enabled);
+        Press(KeyCode.E);
+        Assert.Equal(shownOnE, text.text);
     }
 
     [Fact]
     public void TimerKeepsThePanelHiddenBeforeTyping()
     {
         Player(4, 0);
-        var (_, panel, text) = Npc(4, "{timer(1)}Boo");
+        var (_, panel, text) = Npc(4, "{timer(1)}Boo 2", "Next");
         Run(0.02f);
+        Press(KeyCode.E);
+        Run(0.5f);
         Press(KeyCode.E);
         Run(0.9f);
         Assert.False(panel.activeSelf);
         Run(0.2f);
         Assert.True(panel.activeSelf);
         Assert.StartsWith("B", text.text);
+        Run(1f);
+        Assert.Equal("Boo 2", text.text);
     }
 
     private const string Letters = "abcdefghijklmnopqrstuvwxyz";

@@ -26,14 +26,16 @@ public class WalkerTests : SceneTests
         Controller player = Player();
         var (dialogue, panel, text) = Npc(20, "Hi");
         RangedEnemyAI enemy = Enemy(new Vector3(40, 0));
-        Engine.Set(Walker("die"), "ai_Enemy", enemy);
-        Engine.Set(Walker("dlact"), "dlScript", dialogue);
+        CutSceneWalkScripting walker = Walker("die", "dlact", "up(1)");
+        Engine.Set(walker, "ai_Enemy", enemy);
+        Engine.Set(walker, "dlScript", dialogue);
 
         Run(0.04f);
         Assert.Equal(0, enemy.HP);
         Assert.True(panel.activeSelf);
         Assert.Equal("H", text.text);
         Assert.False(player.enabled);
+        Assert.Equal("up", walker.GetComponent<SpriteRenderer>().sprite.name);
         Run(2.1f);
         Assert.DoesNotContain(enemy.gameObject, Engine.Scene);
     }
@@ -57,6 +59,7 @@ public class WalkerTests : SceneTests
     public void ValuesJoinTheirDigitsAndBadCommandsAreReported()
     {
         Walker("jump(3)", "wait(1 2)");
+        CutSceneWalkScripting half = Walker("right(1.5)");
         Walker("wait(99999999999)");
         Run(0.02f);
 
@@ -65,5 +68,7 @@ public class WalkerTests : SceneTests
         Assert.Contains("Ожидание 12 секунд", output);
         Assert.Contains("Error: Ошибка парсинга значения из команды: wait(99999999999)", output);
         Assert.Contains("Ожидание 0 секунд", output);
+        Run(1f);
+        Assert.Equal(new Vector3(1.5f, 0), half.transform.position);
     }
 }
